@@ -1,10 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using AlbeRo.Logger;
-using AlbeRo.Viper.DriverBase.Driver;
-using AlbeRo.Viper.DriverInterface.Driver;
-using AlbeRo.Viper.EquipIntf;
+using DataIO.Logger;
+using DataIO.Viper.DriverBase.Driver;
+using DataIO.Viper.DriverInterface.Driver;
+using DataIO.Viper.EquipIntf;
 using AlgoPhy;
 using AlgoFoundation;
 using ViperExceptions;
@@ -36,7 +36,7 @@ namespace AlgoInfIRPS5401
         {
             private AlgoIRPS5401Parameters _params;
             private AlgoIRPS5401Data _data;
-            protected static readonly FENBENOLogger Logger = FENBENOLogManager.GetCurrentClassLogger();
+            protected static readonly DAIOLogger Logger = DAIOLogManager.GetCurrentClassLogger();
             private VhdlMB3_V03Api _api;
             private uint _startOffset;
             private uint _ImageCount;
@@ -182,7 +182,7 @@ namespace AlgoInfIRPS5401
         public class AlgoIRPS5401VerifyMemory : IConsumeDataV3
         {
             private AlgoIRPS5401Parameters _params;
-            protected static readonly FENBENOLogger Logger = FENBENOLogManager.GetCurrentClassLogger();
+            protected static readonly DAIOLogger Logger = DAIOLogManager.GetCurrentClassLogger();
             private VhdlMB3_V03Api _api;
             private uint _ImageCount;
 
@@ -307,7 +307,7 @@ namespace AlgoInfIRPS5401
         public class AlgoIRPS5401ReadMemory : IProduceDataV3
         {
             private AlgoIRPS5401Parameters _params;
-            protected static readonly FENBENOLogger Logger = FENBENOLogManager.GetCurrentClassLogger();
+            protected static readonly DAIOLogger Logger = DAIOLogManager.GetCurrentClassLogger();
             private VhdlMB3_V03Api _api;
             private uint _startOffset;
 
@@ -452,7 +452,7 @@ namespace AlgoInfIRPS5401
         public class AlgoIRPS5401BlankCheckMemory : IRepeatDataV3
         {
             private AlgoIRPS5401Parameters _parms;
-            protected static readonly FENBENOLogger Logger = FENBENOLogManager.GetCurrentClassLogger();
+            protected static readonly DAIOLogger Logger = DAIOLogManager.GetCurrentClassLogger();
             private VhdlMB3_V03Api _api;
 
             private bool _enabled;

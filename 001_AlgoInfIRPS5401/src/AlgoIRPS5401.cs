@@ -144,6 +144,11 @@ namespace AlgoInfIRPS5401
 
         public AlgoIRPS5401Parameters IRPS5401Parameters { get; set; }
 
+        /// <summary>
+        /// FpgaApi as the MB3 V03 programmer API, set in Init.
+        /// </summary>
+        public VhdlMB3_V03Api FpgaApiMb3V03 { get; set; }
+
         [MemoryRegion("IRPS5401")]
         public MemoryRegionV4 ProgramMemory { get; set; }
 
@@ -255,7 +260,7 @@ namespace AlgoInfIRPS5401
             var queue = new Queue<DriverOperation>();
             // Job 0 takes the power-cycle path below. Any other value only closes the job
             // transaction.
-            int job = Convert.ToInt32(JobProcessEnum);
+            int job = Convert.ToInt32(JobBceProcessEnum);
 
             Console.WriteLine(" ***  ConstructOperationQueue - {0}  *** ", type);
 

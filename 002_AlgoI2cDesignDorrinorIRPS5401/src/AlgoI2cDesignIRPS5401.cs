@@ -1,6 +1,6 @@
 using AlgoBase;
 using AlgoPhy;
-using AlbeRo.Logger;
+using DataIO.Logger;
 using System;
 using System.Threading;
 
@@ -20,7 +20,7 @@ namespace AlgoI2cDesignDorrinorIRPS5401
 
 
         private readonly VhdlMB3_V03Api _api;
-        protected static readonly FENBENOLogger Logger = FENBENOLogManager.GetCurrentClassLogger();
+        protected static readonly DAIOLogger Logger = DAIOLogManager.GetCurrentClassLogger();
 
        
 
