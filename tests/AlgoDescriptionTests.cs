@@ -1,5 +1,6 @@
 using System.Linq;
 using AlgoInfIRPS5401;
+using AlgoPhy;
 using DataIO.Viper.DriverInterface.Driver;
 using ViperExceptions;
 using Xunit;
@@ -11,12 +12,7 @@ namespace AlgoIRPS5401Tests
         // The host's job process, as AlgoIRPS5401Parameters.JobProcess describes it.
         public enum JobProcess { Burn = 0, VerifyOnly = 3 }
 
-        private static AlgoIRPS5401 InitAlgo()
-        {
-            var algo = new AlgoIRPS5401();
-            algo.Init();
-            return algo;
-        }
+        private static AlgoIRPS5401 InitAlgo() => Host.InitAlgo(new Irps5401Chip());
 
         [Fact]
         public void DescribesThePartItsAdapterAndDriverId()
