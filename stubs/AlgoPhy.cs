@@ -41,16 +41,17 @@ namespace AlgoPhy
 
         private readonly uint[] _mailbox = new uint[32];
         private readonly Dictionary<string, bool> _pins = new Dictionary<string, bool>();
-        private byte[] _dram = new byte[0];
+        private readonly byte[] _dram = new byte[0x20_0000];
         private bool _byteCodeRunning;
+
+        private readonly Irps5401Chip _chip;
 
         /// <param name="chip">The chip in the socket; null for an empty socket.</param>
         public VhdlMB3_V03Api(Irps5401Chip chip)
         {
-            Chip = chip;
+            _chip = chip;
         }
 
-        public Irps5401Chip Chip { get; }
         public bool VioOn { get; private set; }
         public bool VccOn { get; private set; }
         public bool VppOn { get; private set; }
@@ -85,15 +86,13 @@ namespace AlgoPhy
 
         public void MBWriteDRAM(byte[] buffer, int offset, uint dramAddress, int length)
         {
-            if (_dram.Length < dramAddress + length)
-                Array.Resize(ref _dram, (int)dramAddress + length);
             Array.Copy(buffer, offset, _dram, dramAddress, length);
         }
 
         public byte[] MBReadDRAM(uint dramAddress, int length)
         {
             var bytes = new byte[length];
-            Array.Copy(_dram, dramAddress, bytes, 0, Math.Max(0, Math.Min(length, _dram.Length - (int)dramAddress)));
+            Array.Copy(_dram, dramAddress, bytes, 0, length);
             return bytes;
         }
 
@@ -106,13 +105,11 @@ namespace AlgoPhy
         public void VppPowerUp() { VppOn = true; }
 
         // The chip answers I2C only while VCC is up.
-        private bool ChipAnswers => Chip != null && VccOn;
-
-        private uint Mailbox(uint address) => _mailbox[address >> 2];
+        private bool ChipAnswers => _chip != null && VccOn;
 
         private uint Execute(uint command)
         {
-            uint address = Mailbox(AddressWord);
+            uint address = MBReadMemory(AddressWord);
             switch (command)
             {
                 case 0x0F: // handshake request
@@ -121,41 +118,41 @@ namespace AlgoPhy
                 case 0x09: // DELAY_MS
                     return 0;
                 case 0x03: // READ_BYTE
-                    _mailbox[DataWord >> 2] = ChipAnswers ? Chip.Registers[address & 0xFF] : 0xFFFFu;
+                    _mailbox[DataWord >> 2] = ChipAnswers ? _chip.Registers[address & 0xFF] : 0xFFFFu;
                     return 0;
                 case 0x0B: // READ_WORD
-                    _mailbox[DataWord >> 2] = ChipAnswers ? Chip.ReadWord(address) : 0xFFFFu;
+                    _mailbox[DataWord >> 2] = ChipAnswers ? _chip.ReadWord(address) : 0xFFFFu;
                     return 0;
                 case 0x04: // READ_ID
-                    _mailbox[DataTwoWord >> 2] = ChipAnswers ? Chip.ReadWord(Mailbox(I2cRegisterWord)) : 0xFFFFu;
+                    _mailbox[DataTwoWord >> 2] = ChipAnswers ? _chip.ReadWord(MBReadMemory(I2cRegisterWord)) : 0xFFFFu;
                     return 0;
                 case 0x05: // WRITE_BYTE
                     if (ChipAnswers)
-                        Chip.Registers[address & 0xFF] = (byte)Mailbox(DataWord);
+                        _chip.Registers[address & 0xFF] = (byte)MBReadMemory(DataWord);
                     return 0;
                 case 0x0A: // WRITE_WORD
                     if (ChipAnswers)
-                        Chip.WriteWord(address, Mailbox(DataWord));
+                        _chip.WriteWord(address, MBReadMemory(DataWord));
                     return 0;
                 // The OTP commands take the image staged in DRAM: 4 configuration bytes, the mask,
                 // then the user images.
                 case 0x10: // PROG_CNFG_OTP
-                    return Passed(ChipAnswers && Chip.ProgramConfig(MBReadDRAM(DramBuffer, 4)));
+                    return Passed(ChipAnswers && _chip.ProgramConfig(MBReadDRAM(DramBuffer, 4)));
                 case 0x11: // PROG_USER_OTP
-                    return Passed(ChipAnswers && Chip.ProgramUser(address, UserImageInDram(address), MaskInDram()));
+                    return Passed(ChipAnswers && _chip.ProgramUser(address, UserImageInDram(address), MaskInDram()));
                 case 0x12: // VERIFY_CNFG_OTP
-                    return Passed(ChipAnswers && Chip.VerifyConfig(MBReadDRAM(DramBuffer, 4)));
+                    return Passed(ChipAnswers && _chip.VerifyConfig(MBReadDRAM(DramBuffer, 4)));
                 case 0x13: // VERIFY_USER_OTP
-                    return Passed(ChipAnswers && Chip.VerifyUser(address, UserImageInDram(address), MaskInDram()));
+                    return Passed(ChipAnswers && _chip.VerifyUser(address, UserImageInDram(address), MaskInDram()));
                 case 0x14: // READ_CNFG_OTP
                     if (!ChipAnswers)
                         return StatusFail;
-                    MBWriteDRAM(Chip.ConfigSection, 0, DramBuffer, 4);
+                    MBWriteDRAM(_chip.ConfigSection, 0, DramBuffer, 4);
                     return 0;
                 case 0x15: // READ_USER_OTP
-                    if (!ChipAnswers || address >= Irps5401Chip.UserImageCount)
+                    if (!ChipAnswers)
                         return StatusFail;
-                    MBWriteDRAM(Chip.UserImages[address], 0, DramBuffer, (int)Irps5401Chip.UserImageSize);
+                    MBWriteDRAM(_chip.UserImages[address], 0, DramBuffer, (int)Irps5401Chip.UserImageSize);
                     return 0;
                 default:
                     return StatusUnknownCommand;

@@ -65,7 +65,7 @@ namespace AlgoPhy
         public bool ProgramUser(uint n, byte[] image, byte[] mask)
         {
             uint used = UserSlotsUsed;
-            if (n >= UserImageCount || BitOperations.PopCount(used) >= (ReadWord(0x56) >> 8 & 0x1F))
+            if (BitOperations.PopCount(used) >= (ReadWord(0x56) >> 8 & 0x1F))
                 return false;
             for (int i = 0; i < UserImageSize; i++)
                 UserImages[n][i] = (byte)(image[i] & mask[i]);
@@ -85,7 +85,7 @@ namespace AlgoPhy
         /// </summary>
         public bool VerifyUser(uint n, byte[] image, byte[] mask)
         {
-            return n < UserImageCount && Enumerable.Range(0, (int)UserImageSize)
+            return Enumerable.Range(0, (int)UserImageSize)
                 .All(i => (image[i] & mask[i]) == (UserImages[n][i] & mask[i]));
         }
     }
