@@ -52,8 +52,7 @@ for (int i = 0; i < commands.Length; i++)
                 break;
             case "read" when arg != null:
                 var region = algo.MemoryRegions[0];
-                var dump = Slice(region, new byte[0]);
-                dump.Length = region.Size;
+                var dump = new MultiSlice { Data = new byte[region.Size], Length = region.Size };
                 RunJob(ExecutionFlowType.Read, null, () => ((IProduceDataV3)Operation(region, "Read")).Read(dump));
                 File.WriteAllBytes(arg, dump.Data);
                 Console.WriteLine($"read: 0x{dump.Data.Length:X} bytes to {arg}");
