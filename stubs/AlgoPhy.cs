@@ -103,6 +103,7 @@ namespace AlgoPhy
         public void VccPowerUp(float volts) { VccOn = true; }
         public void VccPowerDown() { VccOn = false; }
         public void VppPowerUp() { VppOn = true; }
+        public void VppPowerDown() { VppOn = false; }
 
         // The chip answers I2C only while VCC is up.
         private bool ChipAnswers => _chip != null && VccOn;

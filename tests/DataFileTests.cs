@@ -1,7 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using AlgoInfIRPS5401;
+using DataIO.Viper.DriverInterface.Driver;
 using Xunit;
 
 namespace AlgoIRPS5401Tests
@@ -62,6 +64,21 @@ namespace AlgoIRPS5401Tests
             Assert.False(refused.Item1);
             Assert.Contains(reason, refused.Item2);
             Assert.True(algo.DetectTranslatedImage(GoodMic(out _)).Item1);
+        }
+
+        [Fact]
+        public void DataHelpersSplitHexLinesAndSumTheChecksum()
+        {
+            var data = new AlgoIRPS5401Data();
+            var lines = new List<byte[]>();
+            var range = new MemoryRange { UserDataStream = new MemoryStream("3F0A\r\n"u8.ToArray()), SubRangeIndexes = new List<MemorySubRange>() };
+
+            data.GetDataBuffers(ref lines, new List<MemoryRange>());
+            data.GetDataBuffers(ref lines, new[] { range });
+
+            Assert.Equal(new byte[] { 0x3F, 0x0A }, Assert.Single(lines));
+            var words = new List<ushort[]> { Enumerable.Repeat((ushort)1, 1024).ToArray(), new ushort[] { 1, 2, 3, 4 } };
+            Assert.Equal("00001634", data.CalculateChecksum(ref words, false));
         }
     }
 }

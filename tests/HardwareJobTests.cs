@@ -87,7 +87,7 @@ namespace AlgoIRPS5401Tests
 
             algo.PowerDown.Run();
             Assert.Equal(0xFFFFu, i2c.ReadWord(0xFC));
-            Assert.False(api.VioOn || api.VccOn);
+            Assert.False(api.VioOn || api.VccOn || api.VppOn);
             Assert.False(api.ReadPin("EX7") || api.ReadPin("EX3") || api.ReadPin("EX4") || api.ReadPin("EX5"));
         }
 

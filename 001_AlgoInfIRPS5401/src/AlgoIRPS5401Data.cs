@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using DataIO.Viper.DriverInterface.Driver;
 using ViperExceptions;
 using System.Text;
@@ -172,9 +173,9 @@ namespace AlgoInfIRPS5401
             }
 
 
-            WriteBufferToLogFile("0: ", islDataBytes[0]);
-            WriteBufferToLogFile("1: ", islDataBytes[1]);
-            WriteBufferToLogFile("2: ", islDataBytes[2]);
+            WriteBufferToLogFile("0: ", islDataBytes.ElementAtOrDefault(0));
+            WriteBufferToLogFile("1: ", islDataBytes.ElementAtOrDefault(1));
+            WriteBufferToLogFile("2: ", islDataBytes.ElementAtOrDefault(2));
 
 
         }
@@ -197,6 +198,7 @@ namespace AlgoInfIRPS5401
                 if (i < 3)
                     configSectionCSGen2_Cs <<= 4;
             }
+            overallCs = (UInt32)(mainSectionCDGen2_Cs + configSectionCSGen2_Cs);
             Logger.Info("Overall CS: 0x{0:X} ", overallCs);
 
             return (overallCs.ToString("X8"));

@@ -35,7 +35,7 @@ namespace AlgoInfIRPS5401
             _api.SetPin("EX5", false);
             _api.SetPin("EX3", false);
             _api.SetPin("EX4", false);
-            _api.VppPowerUp(); //VPP 1st ON  in PowerDown
+            _api.VppPowerDown(); //VPP 1st OFF in PowerDown
 
             // VCC goes down before VIO, the reverse of the power-up order.
             _api.VccPowerDown();
