@@ -122,6 +122,7 @@ namespace AlgoIRPS5401Tests
             var chip = new Irps5401Chip();
             var algo = Host.InitAlgo(chip);
             var i2c = algo.IRPS5401Parameters.AlgoI2CDesignIRPS5401;
+            Assert.True(i2c.ReadConfigOTP(63).Fail); // not powered up
             algo.PowerUp.Run();
 
             Assert.False(i2c.ReadId(out uint id, 0xFC));

@@ -367,7 +367,7 @@ namespace AlgoI2cDesignDorrinorIRPS5401
                 rdreg = _api.MBReadMemory(MbRegister.MB_DATA_THREE);
                 Logger.Info(" ProgramUserOTP status 0x{0:X}, WaitDone : 0x{1:X}", status, rdreg);
 
-                rdreg = _api.MBReadMemory(MbRegister.MB_DATA_THREE);
+                rdreg = _api.MBReadMemory(MbRegister.MB_DATA_FOUR);
                 Logger.Info(" ProgramUserOTP status 0x{0:X}, CheckCrc : 0x{1:X}", status, rdreg);
 
                 rdreg = _api.MBReadMemory(MbRegister.MB_PARAM_A);
@@ -433,7 +433,7 @@ namespace AlgoI2cDesignDorrinorIRPS5401
                 var rdreg = _api.MBReadMemory(MbRegister.MB_DATA_THREE);
                 Logger.Info(" VerifyConfigOTP status 0x{0:X}, WaitDone : 0x{1:X}", status, rdreg);
 
-                rdreg = _api.MBReadMemory(MbRegister.MB_DATA_THREE);
+                rdreg = _api.MBReadMemory(MbRegister.MB_DATA_FOUR);
                 Logger.Info(" VerifyConfigOTP status 0x{0:X}, CheckCrc : 0x{1:X}", status, rdreg);
 
                 rdreg = _api.MBReadMemory(MbRegister.MB_PARAM_A);
@@ -492,6 +492,11 @@ namespace AlgoI2cDesignDorrinorIRPS5401
                 resp.ResponseString = "pass";
                 resp.Fail = false;
               
+            }
+            else
+            {
+                resp.ResponseString = "fail";
+                resp.Fail = true;
             }
 
             return resp;
