@@ -336,7 +336,7 @@ namespace AlgoInfIRPS5401
             translatedImage.Write(byteBuffer, 0, (int)byteBuffer.Length);
             // Each user image is 0x1800 bytes, and integer division drops a partial tail. For
             // example, 0x4800 bytes gives 3 images, and so does 0x4900.
-            UserImageNumber = (uint)byteBuffer.Length / 0x1800;
+            UserImageNumber = (uint)byteBuffer.Length / AlgoIRPS5401Registers.DEVICE_IMAGE_REGISTERS;
         }
     }
 }

@@ -8,6 +8,7 @@ using DataIO.Viper.EquipIntf;
 using AlgoPhy;
 using AlgoFoundation;
 using ViperExceptions;
+using AlgoI2cDesignDorrinorIRPS5401;
 
 namespace AlgoInfIRPS5401
 {
@@ -82,7 +83,7 @@ namespace AlgoInfIRPS5401
 
                 // ProgramConfigOTP and ProgramUserOTP take no data argument, so the whole slice is
                 // staged in programmer DRAM at 0x100000 first. SliceSize must fit in an int.
-                _api.MBWriteDRAM(slice.Data, 0, 0x100000, (int)SliceSize);
+                _api.MBWriteDRAM(slice.Data, 0, AlgoI2cDesignIRPS5401.MB_DRAM_BUFFER_OFFSET, (int)SliceSize);
 
                 // The configuration section is programmed before any user image. If it fails, no
                 // user image is attempted.
@@ -219,7 +220,7 @@ namespace AlgoInfIRPS5401
 
                 // Same staging as Program, since VerifyConfigOTP and VerifyUserOTP also take no
                 // data argument.
-                _api.MBWriteDRAM(slice.Data, 0, 0x100000, (int)SliceSize);
+                _api.MBWriteDRAM(slice.Data, 0, AlgoI2cDesignIRPS5401.MB_DRAM_BUFFER_OFFSET, (int)SliceSize);
 
                 // Passes 63, the same value Read passes to ReadConfigOTP. Keep the two calls in
                 // step.
@@ -352,14 +353,14 @@ namespace AlgoInfIRPS5401
                     throw new ViperException(ErrorCodes.AlgoEquipmBaseCommFail, response.ResponseString);
                 }
                 //Read # of bytes from header
-                b = _api.MBReadDRAM(0x100000, 4);
+                b = _api.MBReadDRAM(AlgoI2cDesignIRPS5401.MB_DRAM_BUFFER_OFFSET, 4);
                 // Only Data[0..3] are filled from the header; bytes 4 to 6147 of the slice are
                 // never written here.
                 for (int i = 0; i < 4; i++)
                 dataSlice.Data[i] = b[i];
                 // Read user section
                 //Clear buffer
-                bytes = new byte[6144];
+                bytes = new byte[AlgoIRPS5401Registers.DEVICE_IMAGE_REGISTERS];
                 int j = 0;
                  foreach (var member in bytes)
                 {
@@ -367,7 +368,7 @@ namespace AlgoInfIRPS5401
                     j++;
                 }
                   
-                b = new byte[6144];
+                b = new byte[AlgoIRPS5401Registers.DEVICE_IMAGE_REGISTERS];
                 // Always reads 26 user images, whatever the header bytes say or however many
                 // images were programmed.
                 for (uint k = 0; k < 26; k++)
@@ -375,7 +376,7 @@ namespace AlgoInfIRPS5401
                     Logger.Info("***DUT{0} Read image 0x{1:X} ", _params.DutId, k);
                     // Zeroes the 6144-byte staging area before every image read, so bytes left
                     // over from the previous image can't be read back as part of this one.
-                    _api.MBWriteDRAM(bytes, 0, 0x100000, 6144);//clear out dram for read
+                    _api.MBWriteDRAM(bytes, 0, AlgoI2cDesignIRPS5401.MB_DRAM_BUFFER_OFFSET, (int)AlgoIRPS5401Registers.DEVICE_IMAGE_REGISTERS);//clear out dram for read
                     response = _params.AlgoI2CDesignIRPS5401.ReadUserOTP(k);
                     if (response.Fail)
                     {
@@ -384,11 +385,10 @@ namespace AlgoInfIRPS5401
                     Array.Fill(b, (byte)0);
                     // Replaces b with a fresh array of DEVICE_IMAGE_REGISTERS bytes from DRAM. The
                     // copy loop below indexes exactly that many bytes.
-                    b = _api.MBReadDRAM(0x100000, (int)AlgoIRPS5401Registers.DEVICE_IMAGE_REGISTERS);
+                    b = _api.MBReadDRAM(AlgoI2cDesignIRPS5401.MB_DRAM_BUFFER_OFFSET, (int)AlgoIRPS5401Registers.DEVICE_IMAGE_REGISTERS);
                     // Image k lands at (k+1)*6144+4, so k=0 starts at 6148 and k=25 at 159748.
-                    // Data must hold at least 159748 + DEVICE_IMAGE_REGISTERS bytes, and images
-                    // stay apart only while DEVICE_IMAGE_REGISTERS is at most 6144.
-                    UserBytes = (k+1) * 6144u + 4;
+                    // Data must hold at least 159748 + DEVICE_IMAGE_REGISTERS bytes.
+                    UserBytes = (k+1) * AlgoIRPS5401Registers.DEVICE_IMAGE_REGISTERS + 4;
                     for (int l = 0; l < AlgoIRPS5401Registers.DEVICE_IMAGE_REGISTERS; l++)
                     {
                         dataSlice.Data[l+UserBytes] = b[l];
