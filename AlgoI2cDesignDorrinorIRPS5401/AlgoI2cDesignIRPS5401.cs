@@ -172,10 +172,8 @@ namespace AlgoI2cDesignDorrinorIRPS5401
             _api.MBWriteMemory(MbCommands.READ_BYTE, MbRegister.MB_COMMAND_WORD);
 
             // The wait result is not checked here. Whatever MB_DATA holds afterwards is returned.
-            var status = this.WaitCommandExecution();
-            var res = _api.MBReadMemory(MbRegister.MB_DATA);
-
-            return res;
+            this.WaitCommandExecution();
+            return _api.MBReadMemory(MbRegister.MB_DATA);
         }
 
         public uint ReadWord(uint address)
@@ -184,10 +182,8 @@ namespace AlgoI2cDesignDorrinorIRPS5401
             _api.MBWriteMemory(address, MbRegister.MB_ADDRESS);    
             _api.MBWriteMemory(MbCommands.READ_WORD, MbRegister.MB_COMMAND_WORD);
 
-            var status = this.WaitCommandExecution();
-            var res = _api.MBReadMemory(MbRegister.MB_DATA);
-
-            return res;
+            this.WaitCommandExecution();
+            return _api.MBReadMemory(MbRegister.MB_DATA);
         }
 
         /// <summary>
@@ -231,10 +227,7 @@ namespace AlgoI2cDesignDorrinorIRPS5401
             _api.MBWriteMemory(data, MbRegister.MB_DATA);
             _api.MBWriteMemory(MbCommands.WRITE_BYTE, MbRegister.MB_COMMAND_WORD);
 
-            var status = this.WaitCommandExecution();
-
-
-            return status;
+            return this.WaitCommandExecution();
         }
 
 
@@ -244,9 +237,7 @@ namespace AlgoI2cDesignDorrinorIRPS5401
             _api.MBWriteMemory(data, MbRegister.MB_DATA);
             _api.MBWriteMemory(MbCommands.WRITE_WORD, MbRegister.MB_COMMAND_WORD);
 
-            var status = this.WaitCommandExecution();
-
-            return status;
+            return this.WaitCommandExecution();
         }
 
         /// <summary>
@@ -269,7 +260,7 @@ namespace AlgoI2cDesignDorrinorIRPS5401
             _api.MBWriteMemory(0xccccccccu, MbRegister.MB_DATA_THREE);
             _api.MBWriteMemory(MbCommands.PROG_CNFG_OTP, MbRegister.MB_COMMAND_WORD);
 
-            var status1 = this.WaitCommandExecution();
+            this.WaitCommandExecution();
 
             // Polls again because the first wait also accepts status 1, which is not treated as
             // success here.
@@ -338,7 +329,7 @@ namespace AlgoI2cDesignDorrinorIRPS5401
             _api.MBWriteMemory(imagenumber, MbRegister.MB_ADDRESS);
             _api.MBWriteMemory(MbCommands.PROG_USER_OTP, MbRegister.MB_COMMAND_WORD);
 
-            var status1 = this.WaitCommandExecution();
+            this.WaitCommandExecution();
 
             for (int i = 0; i < 1000; i++)
             {
@@ -410,7 +401,7 @@ namespace AlgoI2cDesignDorrinorIRPS5401
             _api.MBWriteMemory(imagenumber, MbRegister.MB_ADDRESS);
             _api.MBWriteMemory(MbCommands.VERIFY_CNFG_OTP, MbRegister.MB_COMMAND_WORD);
 
-            var status1 = this.WaitCommandExecution();
+            this.WaitCommandExecution();
 
             for (int i = 0; i < 300; i++)
             {
@@ -475,7 +466,7 @@ namespace AlgoI2cDesignDorrinorIRPS5401
             _api.MBWriteMemory(imagenumber, MbRegister.MB_ADDRESS);
             _api.MBWriteMemory(MbCommands.READ_CNFG_OTP, MbRegister.MB_COMMAND_WORD);
 
-            var status1 = this.WaitCommandExecution();
+            this.WaitCommandExecution();
 
             for (int i = 0; i < 300; i++)
             {
@@ -521,7 +512,7 @@ namespace AlgoI2cDesignDorrinorIRPS5401
             _api.MBWriteMemory(imagenumber, MbRegister.MB_ADDRESS);
             _api.MBWriteMemory(MbCommands.VERIFY_USER_OTP, MbRegister.MB_COMMAND_WORD);
 
-            var status1 = this.WaitCommandExecution();
+            this.WaitCommandExecution();
 
             for (int i = 0; i < 1000; i++)
             {
@@ -586,7 +577,7 @@ namespace AlgoI2cDesignDorrinorIRPS5401
             _api.MBWriteMemory(imagenumber, MbRegister.MB_ADDRESS);
             _api.MBWriteMemory(MbCommands.READ_USER_OTP, MbRegister.MB_COMMAND_WORD);
 
-            var status1 = this.WaitCommandExecution();
+            this.WaitCommandExecution();
 
             for (int i = 0; i < 1000; i++)
             {

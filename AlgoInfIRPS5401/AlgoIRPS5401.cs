@@ -41,9 +41,9 @@ namespace AlgoInfIRPS5401
             IRPS5401Parameters.AlgoI2CDesignIRPS5401.SetupInterface();
             // Register 0xFC holds the product ID. Any mismatch, including no chip answering,
             // counts as an empty socket instead of raising an error.
-            uint temp = IRPS5401Parameters.AlgoI2CDesignIRPS5401.ReadWord(0xFC);
-            FpgaDesign.Logger.Info(" product_id - 0xFC - chip Value = 0x{0:X}", temp);
-            if (temp != IRPS5401Parameters.DeviceId)
+            uint devId = IRPS5401Parameters.AlgoI2CDesignIRPS5401.ReadWord(0xFC);
+            FpgaDesign.Logger.Info(" product_id - 0xFC - chip Value = 0x{0:X}", devId);
+            if (devId != IRPS5401Parameters.DeviceId)
             {
                 isEmptySocket = true;
             }
@@ -244,8 +244,7 @@ namespace AlgoInfIRPS5401
             Info info = new Info();
             // Produces e.g. {"Version":1,"device":{...}}, so readers can tell the layout version.
             var data = new { Version = 1, device = info };
-            string s = JsonConvert.SerializeObject(data);
-            return s;
+            return JsonConvert.SerializeObject(data);
         }
 
         /// <summary>
@@ -333,7 +332,7 @@ namespace AlgoInfIRPS5401
         public void TranslateImage(string filePath, FileStream translatedImage)
         {
             var byteBuffer = FileLoaderRockyMic.TranslateMicFile(filePath);
-            translatedImage.Write(byteBuffer, 0, (int)byteBuffer.Length);
+            translatedImage.Write(byteBuffer, 0, byteBuffer.Length);
             // Each user image is 0x1800 bytes, and integer division drops a partial tail. For
             // example, 0x4800 bytes gives 3 images, and so does 0x4900.
             UserImageNumber = (uint)byteBuffer.Length / AlgoIRPS5401Registers.DEVICE_IMAGE_REGISTERS;

@@ -304,9 +304,7 @@ namespace AlgoInfIRPS5401
             // gives 0x0241.
             uint regValue = (cnfgSecProPoint << 8) | 0x41;
 
-            uint clockRd = _params.AlgoI2CDesignIRPS5401.WriteWord(0x88, regValue);
-
-            return clockRd;
+            return _params.AlgoI2CDesignIRPS5401.WriteWord(0x88, regValue);
         }
         #endregion
 

@@ -141,9 +141,7 @@ namespace AlgoInfIRPS5401
             // with this region when the overall algorithm is run.
             public bool Validate(Collection<DriverValidationError> errors)
             {
-
-                bool fail = false;
-                return fail;
+                return false;
             }
 
             public bool Optional { get { return true; } }
@@ -273,8 +271,7 @@ namespace AlgoInfIRPS5401
             // with this region when the overall algorithm is run.
             public bool Validate(Collection<DriverValidationError> errors)
             {
-                bool fail = false;
-                return fail;
+                return false;
             }
 
             public bool Optional { get { return true; } }
